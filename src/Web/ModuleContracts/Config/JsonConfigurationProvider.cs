@@ -42,7 +42,7 @@ namespace Web.ModuleContracts.Config
         /// <summary>
         /// 加载指定类型的配置
         /// </summary>
-        public T? Load<T>() where T : BaseModuleConfig
+        public T? Load<T>() where T : BaseConfig
         {
             // Load never throws: a missing file, a null result from deserializing (for example a
             // file holding just "null"), or any exception all yield a new T built by its
@@ -75,7 +75,7 @@ namespace Web.ModuleContracts.Config
         /// <summary>
         /// 保存指定类型的配置
         /// </summary>
-        public void Save<T>(T config) where T : BaseModuleConfig
+        public void Save<T>(T config) where T : BaseConfig
         {
             try
             {

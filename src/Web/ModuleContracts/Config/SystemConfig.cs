@@ -58,7 +58,7 @@ public class SystemConfig : BaseConfig
     /// <summary>
     /// 监控的磁盘驱动器
     /// </summary>
-    [JsonProperty("monitoredDrives")]
+    [JsonProperty("monitoredDrives", ObjectCreationHandling = ObjectCreationHandling.Replace)]
     public List<string> MonitoredDrives { get; set; } = ["C:"];
 
     /// <summary>
