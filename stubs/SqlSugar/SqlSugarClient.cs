@@ -95,7 +95,7 @@ namespace SqlSugar
         /// </summary>
         internal TResult Execute<TResult>(string sql, SqliteParameter[] parameters, Func<SqliteCommand, TResult> run)
         {
-            Ado.SqlStackTrace = new SugarStackTrace();
+            Ado.SqlStackTrace = SugarStackTrace.Capture();
             using var connection = CreateConnection();
             try
             {
@@ -150,7 +150,7 @@ namespace SqlSugar
             _client = client;
         }
 
-        public SugarStackTrace SqlStackTrace { get; internal set; } = new SugarStackTrace();
+        public SugarStackTrace SqlStackTrace { get; internal set; } = new SugarStackTrace(null);
 
         public bool IsValidConnection()
         {
@@ -172,11 +172,19 @@ namespace SqlSugar
     /// </summary>
     public class SugarStackTrace
     {
-        internal SugarStackTrace()
+        internal SugarStackTrace(string? firstMethodName)
         {
-            FirstMethodName = new StackTrace().GetFrames()
+            FirstMethodName = firstMethodName;
+        }
+
+        /// <summary>
+        /// Walks the stack once, when a statement runs.
+        /// </summary>
+        internal static SugarStackTrace Capture()
+        {
+            return new SugarStackTrace(new StackTrace().GetFrames()
                 .Select(frame => frame.GetMethod())
-                .FirstOrDefault(method => method?.DeclaringType?.Assembly != typeof(SugarStackTrace).Assembly)?.Name;
+                .FirstOrDefault(method => method?.DeclaringType?.Assembly != typeof(SugarStackTrace).Assembly)?.Name);
         }
 
         public string? FirstMethodName { get; }
