@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Config;
+using Newtonsoft.Json;
 using Web.ModuleContracts.Config;
 using Web.ModuleContracts.Database;
 using Xunit;
@@ -31,7 +32,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void GetConfig_ReadsTheFileOrGivesDefaults_AndCachesUntilClearCache()
+        public void GetConfig_ReadsTheFileOrGivesDefaults_CachesUntilClearCache_AndFallsBackForAnInvalidFile()
         {
             Assert.Equal("SolleRa Industrial Monitoring System", _manager.GetConfig<SystemConfig>().SystemName);
 
@@ -42,10 +43,15 @@ namespace Backend.Tests
             Assert.Equal("Plant A", _manager.GetConfig<SystemConfig>().SystemName);
             Assert.Equal("dev", _manager.GetConfig<DeveloperConfig>().Description);
             Assert.Equal("db1", _manager.GetConfig<SqlSugarConfig>().Host);
+
+            File.WriteAllText(SettingsFile, "{ not json");
+            Environment.SetEnvironmentVariable(nameof(SystemConfig), "{\"systemName\":\"Plant B\"}");
+            _manager.ClearCache();
+            Assert.Equal("Plant B", _manager.GetConfig<SystemConfig>().SystemName);
         }
 
         [Fact]
-        public void UpdateConfig_SavesToFileAndEnvironment_AndGivesBackWhatWasSaved()
+        public void UpdateConfig_SavesToFileAndEnvironment_KeepsOtherTypesInTheFile_AndGivesBackWhatWasSaved()
         {
             var config = _manager.GetConfig<SystemConfig>();
             config.Theme = "Dark";
@@ -58,6 +64,11 @@ namespace Backend.Tests
             Assert.Equal("Dark", loaded.Theme);
             Assert.Equal(["D:", "E:"], loaded.MonitoredDrives);
             Assert.Contains("\"Dark\"", Environment.GetEnvironmentVariable(nameof(SystemConfig)));
+
+            _manager.UpdateConfig(new SqlSugarConfig { Host = "db1" });
+            _manager.ClearCache();
+            Assert.Equal("Dark", _manager.GetConfig<SystemConfig>().Theme);
+            Assert.Equal("db1", _manager.GetConfig<SqlSugarConfig>().Host);
             Assert.Throws<ArgumentNullException>(() => _manager.UpdateConfig<SystemConfig>(null!));
         }
 
@@ -101,14 +112,16 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void JsonProvider_GivesANewConfigForAMissingOrInvalidFile_AndSaveThrowsWhereItCannotWrite()
+        public void JsonProvider_GivesANewConfigForAMissingFile_ThrowsForAnInvalidOne_AndSaveThrowsWhereItCannotWrite()
         {
             var path = Path.Combine(_folder, "module.json");
             var provider = new JsonConfigurationProvider(path);
             Assert.Equal("zh-CN", provider.Load<SystemConfig>()!.Language);
 
             File.WriteAllText(path, "{ not json");
-            Assert.Equal("zh-CN", provider.Load<SystemConfig>()!.Language);
+            Assert.ThrowsAny<JsonException>(() => provider.Load<SystemConfig>());
+            provider.Save(new SystemConfig { Language = "en-US" });
+            Assert.Equal("en-US", provider.Load<SystemConfig>()!.Language);
 
             // The path names a folder, so no file can be written there.
             Assert.ThrowsAny<Exception>(() => new JsonConfigurationProvider(_folder).Save(new SystemConfig()));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.Data.SqlClient;
 using Microsoft.Data.Sqlite;
 using NLog;
@@ -41,7 +42,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void GetSugarConfig_BuildsTheConnectionStringFromTheSettings_AndIsValidRefusesOtherDatabases()
+        public void GetSugarConfig_BuildsTheConnectionStringFromTheSettings_AndIsValidRefusesOtherDatabasesAndMissingSqlCredentials()
         {
             var config = new SqlSugarConfig { Host = "srv", InstanceName = "inst", Database = "plant" };
             var builder = new SqlConnectionStringBuilder(config.GetSugarConfig().ConnectionString);
@@ -54,6 +55,10 @@ namespace Backend.Tests
             Assert.True(builder.IntegratedSecurity);
             Assert.Equal("", builder.UserID);
             Assert.Equal("", builder.Password);
+            config.Username = "";
+            Assert.True(config.IsValid());
+            config.IntegratedSecurity = false;
+            Assert.Throws<Exception>(() => config.IsValid());
 
             config.DbType = SqlSugar.DbType.Sqlite;
             Assert.Throws<Exception>(() => config.IsValid());
@@ -103,17 +108,24 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void Sugar_UpdatesByKey_AndInsertOrUpdateInsertsOnlyIntoAnEmptyTable()
+        public async Task Sugar_UpdatesByKey_InsertOrUpdateInsertsOnlyNewRows_AndInsertAsyncReportsFailures()
         {
             var sugar = OnSqlite(new SqlSugarConfig());
             sugar.CreateTable<MachineRecord>();
             sugar.InsertOrUpdate(new MachineRecord { RecordId = 1, MachineName = "Press" });
             sugar.InsertOrUpdate(new MachineRecord { RecordId = 1, MachineName = "Press 2" });
-            sugar.InsertAsync(new MachineRecord { RecordId = 2, MachineName = "Lathe" });
+            await sugar.InsertAsync(new MachineRecord { RecordId = 2, MachineName = "Lathe" });
+            await Assert.ThrowsAsync<SqlSugarException>(() => sugar.InsertAsync(new List<MachineRecord> { new MachineRecord { RecordId = 2 } }));
             sugar.Update(new List<MachineRecord> { new MachineRecord { RecordId = 2, MachineName = "Lathe 2", Temperature = 5 } });
+            sugar.InsertOrUpdate(new MachineRecord { RecordId = 3, MachineName = "Mill" });
+            sugar.InsertOrUpdate(new List<MachineRecord>
+            {
+                new MachineRecord { RecordId = 1, MachineName = "Press 3" },
+                new MachineRecord { RecordId = 4, MachineName = "Drill" }
+            });
 
             var all = sugar.GetAll<MachineRecord>();
-            Assert.Equal(["Press 2", "Lathe 2"], all.Select(r => r.MachineName));
+            Assert.Equal(["Press 3", "Lathe 2", "Mill", "Drill"], all.Select(r => r.MachineName));
             Assert.Equal(5, all[1].Temperature);
         }
 

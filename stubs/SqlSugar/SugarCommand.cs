@@ -16,6 +16,8 @@ namespace SqlSugar
     {
         private readonly SqlSugarClient _client;
         private readonly EntityInfo _entity;
+        private string _where = "";
+        private SqliteParameter[] _whereParameters = [];
 
         internal SugarQueryable(SqlSugarClient client)
         {
@@ -28,9 +30,21 @@ namespace SqlSugar
             return Select("", []);
         }
 
+        /// <summary>
+        /// Keeps only the row whose primary key equals the entity's.
+        /// </summary>
+        public SugarQueryable<T> WhereClassByPrimaryKey(T entity)
+        {
+            var key = _entity.Columns.FirstOrDefault(c => c.IsPrimarykey)
+                ?? throw new InvalidOperationException($"{typeof(T).Name} has no [SugarColumn(IsPrimaryKey = true)] to look up by");
+            _where = $" WHERE {SqlSugarClient.Quote(key.DbColumnName)} = @key";
+            _whereParameters = [new SqliteParameter("@key", key.PropertyInfo.GetValue(entity) ?? DBNull.Value)];
+            return this;
+        }
+
         public int Count()
         {
-            return _client.Execute($"SELECT COUNT(*) FROM {SqlSugarClient.Quote(_entity.DbTableName)}", [],
+            return _client.Execute($"SELECT COUNT(*) FROM {SqlSugarClient.Quote(_entity.DbTableName)}{_where}", _whereParameters,
                 command => Convert.ToInt32(command.ExecuteScalar()));
         }
 
@@ -48,7 +62,7 @@ namespace SqlSugar
         private List<T> Select(string clause, SqliteParameter[] parameters)
         {
             var columns = string.Join(", ", _entity.Columns.Select(column => SqlSugarClient.Quote(column.DbColumnName)));
-            return _client.Execute($"SELECT {columns} FROM {SqlSugarClient.Quote(_entity.DbTableName)}{clause}", parameters, command =>
+            return _client.Execute($"SELECT {columns} FROM {SqlSugarClient.Quote(_entity.DbTableName)}{_where}{clause}", [.. _whereParameters, .. parameters], command =>
             {
                 var rows = new List<T>();
                 using var reader = command.ExecuteReader();
@@ -120,11 +134,19 @@ namespace SqlSugar
         }
 
         /// <summary>
-        /// Microsoft.Data.Sqlite runs its async calls synchronously, so this completes before it returns.
+        /// Microsoft.Data.Sqlite runs its async calls synchronously, so this completes before it returns;
+        /// as from any async method, a failure comes in the returned Task.
         /// </summary>
         public Task<int> ExecuteCommandAsync()
         {
-            return Task.FromResult(ExecuteCommand());
+            try
+            {
+                return Task.FromResult(ExecuteCommand());
+            }
+            catch (Exception ex)
+            {
+                return Task.FromException<int>(ex);
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using NLog;
 using System;
 using System.IO;
@@ -44,9 +45,9 @@ namespace Web.ModuleContracts.Config
         /// </summary>
         public T? Load<T>() where T : BaseConfig
         {
-            // Load never throws: a missing file, a null result from deserializing (for example a
-            // file holding just "null"), or any exception all yield a new T built by its
-            // parameterless constructor.
+            // A missing file or a null result from deserializing (for example a file holding just
+            // "null") yields a new T built by its parameterless constructor. An unreadable file or
+            // malformed JSON is logged and rethrown, so GetConfig goes on to the next provider.
             try
             {
                 if (!File.Exists(_configPath))
@@ -68,7 +69,7 @@ namespace Web.ModuleContracts.Config
             catch (Exception ex)
             {
                 _logger.Error(ex, $"加载配置 {typeof(T).Name} 失败");
-                return Activator.CreateInstance<T>();
+                throw;
             }
         }
 
@@ -79,14 +80,27 @@ namespace Web.ModuleContracts.Config
         {
             try
             {
-                var json = JsonConvert.SerializeObject(config, Formatting.Indented);
-                File.WriteAllText(_configPath, json);
+                // Every config type may share this file, so only this type's fields are replaced;
+                // a missing file, or one that is not a JSON object, is written anew.
+                var settings = new JObject();
+                try
+                {
+                    settings = JObject.Parse(File.ReadAllText(_configPath));
+                }
+                catch (Exception ex) when (ex is FileNotFoundException or JsonException)
+                {
+                }
+                foreach (var property in JObject.FromObject(config).Properties())
+                {
+                    settings[property.Name] = property.Value;
+                }
+                File.WriteAllText(_configPath, settings.ToString(Formatting.Indented));
                 _logger.Info($"成功保存配置 {typeof(T).Name} 到 {_configPath}");
             }
             catch (Exception ex)
             {
                 _logger.Error(ex, $"保存配置 {typeof(T).Name} 失败");
-                // Unlike Load, Save logs and rethrows, so a failed write reaches the caller.
+                // Like Load, Save logs and rethrows, so a failed write reaches the caller.
                 throw;
             }
         }

@@ -53,11 +53,11 @@ namespace Web.ModuleContracts.Database
             {
                 throw new Exception("当前配置类仅适用于 SQL Server 数据库类型");
             }
-            if (IntegratedSecurity)
+            if (!IntegratedSecurity)
             {
                 if (string.IsNullOrWhiteSpace(Username) || string.IsNullOrWhiteSpace(Password))
                 {
-                    throw new Exception("集成安全性下，用户名密码不能为空");
+                    throw new Exception("非集成安全性下，用户名密码不能为空");
                 }
             }
             return true;

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using SqlSugar;
 using Logger;
 
@@ -105,19 +107,19 @@ namespace Web.ModuleContracts.Database
             GetDb().Insertable(entities).ExecuteCommand();
         }
 
-        public void InsertAsync<T>(List<T> entities) where T : class, new()
+        public Task InsertAsync<T>(List<T> entities) where T : class, new()
         {
-            GetDb().Insertable(entities).ExecuteCommandAsync();
+            return GetDb().Insertable(entities).ExecuteCommandAsync();
         }
 
-        public void InsertAsync<T>(T entity) where T : class, new()
+        public Task InsertAsync<T>(T entity) where T : class, new()
         {
-            GetDb().Insertable(entity).ExecuteCommandAsync();
+            return GetDb().Insertable(entity).ExecuteCommandAsync();
         }
         public void InsertOrUpdate<T>(T entity) where T : class, new()
         {
-            // 如果数据库表为空则插入新记录，否则更新现有记录
-            if (GetCount<T>() == 0)
+            // 如果数据库表中没有该记录则插入新记录，否则更新现有记录
+            if (GetDb().Queryable<T>().WhereClassByPrimaryKey(entity).Count() == 0)
             {
                 Insert(entity);
             }
@@ -128,14 +130,15 @@ namespace Web.ModuleContracts.Database
         }
         public void InsertOrUpdate<T>(List<T> entities) where T : class, new()
         {
-            // 如果数据库表为空则插入新记录，否则更新现有记录
-            if (GetCount<T>() == 0)
+            // 数据库表中没有的记录插入，其余记录按主键更新
+            var newEntities = entities.FindAll(entity => GetDb().Queryable<T>().WhereClassByPrimaryKey(entity).Count() == 0);
+            if (newEntities.Count > 0)
             {
-                Insert(entities);
+                Insert(newEntities);
             }
-            else
+            if (newEntities.Count < entities.Count)
             {
-                Update(entities);
+                Update(entities.Except(newEntities).ToList());
             }
         }
 
