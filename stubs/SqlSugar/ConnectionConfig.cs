@@ -2,6 +2,7 @@
 // Written from the calls that SqlSugarConfig.cs and Sugar.cs make: the settings and naming hooks.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 
@@ -63,6 +64,15 @@ namespace SqlSugar
         public string DbTableName { get; set; } = string.Empty;
 
         internal List<EntityColumnInfo> Columns { get; } = new List<EntityColumnInfo>();
+
+        /// <summary>
+        /// The column that updates and key lookups go by.
+        /// </summary>
+        internal EntityColumnInfo GetPrimaryKey(Type type)
+        {
+            return Columns.FirstOrDefault(c => c.IsPrimarykey)
+                ?? throw new InvalidOperationException($"{type.Name} has no [SugarColumn(IsPrimaryKey = true)] to go by");
+        }
     }
 
     /// <summary>

@@ -35,8 +35,7 @@ namespace SqlSugar
         /// </summary>
         public SugarQueryable<T> WhereClassByPrimaryKey(T entity)
         {
-            var key = _entity.Columns.FirstOrDefault(c => c.IsPrimarykey)
-                ?? throw new InvalidOperationException($"{typeof(T).Name} has no [SugarColumn(IsPrimaryKey = true)] to look up by");
+            var key = _entity.GetPrimaryKey(typeof(T));
             _where = $" WHERE {SqlSugarClient.Quote(key.DbColumnName)} = @key";
             _whereParameters = [new SqliteParameter("@key", key.PropertyInfo.GetValue(entity) ?? DBNull.Value)];
             return this;
@@ -110,8 +109,7 @@ namespace SqlSugar
             string sql;
             if (_update)
             {
-                var key = columns.FirstOrDefault(c => c.IsPrimarykey)
-                    ?? throw new InvalidOperationException($"{typeof(T).Name} has no [SugarColumn(IsPrimaryKey = true)] to update by");
+                var key = entity.GetPrimaryKey(typeof(T));
                 // The key goes last, so its parameter is the one in the WHERE clause.
                 columns = columns.Where(c => c != key).Append(key).ToList();
                 sql = $"UPDATE {table} SET "
