@@ -73,12 +73,12 @@ namespace Web.ModuleContracts.Database
                 InitKeyType = InitKeyType,
                 ConfigureExternalServices = new ConfigureExternalServices()
                 {
-                    EntityService = (x, p) =>
+                    EntityService = (property, column) =>
                     {
                         // 启用下划线命名转换（ToUnderLine）
                         if (EnableUnderline)
                         {
-                            p.DbColumnName = UtilMethods.ToUnderLine(p.DbColumnName, false);
+                            column.DbColumnName = UtilMethods.ToUnderLine(column.DbColumnName, false);
                         }
 
                         // 自动处理可空属性（如 int? 转换为数据库的 int null）
@@ -87,10 +87,10 @@ namespace Web.ModuleContracts.Database
                         // string? under nullable annotations. Primary keys are never marked
                         // nullable here. Other properties keep whatever IsNullable SqlSugar
                         // already set.
-                        var propertyInfo = nullableContext.Create(x);
-                        if (!p.IsPrimarykey && propertyInfo.WriteState is NullabilityState.Nullable)
+                        var nullabilityInfo = nullableContext.Create(property);
+                        if (!column.IsPrimarykey && nullabilityInfo.WriteState is NullabilityState.Nullable)
                         {
-                            p.IsNullable = true;
+                            column.IsNullable = true;
                         }
                     },
                     EntityNameService = (type, entity) =>
